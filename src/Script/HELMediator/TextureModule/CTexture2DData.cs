@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace HELMediator.TextureModule
+{
+    internal class CTexture2DData
+    {
+        public CTexture2DData(){}
+    }
+}

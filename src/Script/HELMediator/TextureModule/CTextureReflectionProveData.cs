@@ -1,0 +1,9 @@
+using UnityEngine;
+
+namespace HELMediator.TextureModule
+{
+    internal class CTextureReflectionProveData
+    {
+        public CTextureReflectionProveData(){}
+    }
+}

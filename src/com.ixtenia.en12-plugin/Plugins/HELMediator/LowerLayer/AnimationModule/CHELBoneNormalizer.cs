@@ -1,0 +1,353 @@
+using System.Linq;
+using System.Collections.Generic;
+
+using UnityEngine;
+
+namespace HELMediator.AnimationModule
+{
+    internal class CHELBoneNormalizer
+    {
+		
+		public static bool RenameSameBone( GameObject exportRoot )
+		{
+	        if ( exportRoot == null )
+	        {
+	        	return false;
+	        }
+	        
+		    var BoneTable = new List<(string name , Transform transform)>();
+		    for ( int i = 0; i < exportRoot.transform.childCount; i++ )
+		    {
+		       	Transform child = exportRoot.transform.GetChild( i );
+		       	if ( child == null )
+		       	{
+		       		continue;
+		       	}
+		    
+		        MakeBoneTable( child , ref BoneTable );
+		    }
+		    
+		    var SameNameBones = new Dictionary<string , List<Transform>>();
+	        var NameTable = new List<string>();
+		    FindSameNameBone( BoneTable , ref NameTable , ref SameNameBones );
+		    
+	        if ( SameNameBones.Count == 0 )
+	        {
+	        	return false;
+	        }
+	        
+	        foreach ( var pair in SameNameBones )
+	        {
+	            for ( int i = 0; i < pair.Value.Count; i++ )
+	            {
+	                Transform Dstnode = pair.Value[ i ];
+	                string ReplNodeName = Dstnode.name + "_" + ( i + 1 ).ToString();
+	                Dstnode.name = ReplNodeName;
+	            }
+	        }
+	        
+	        return true;
+		}
+
+		
+		
+		
+		
+		public static bool Execute( GameObject exportRoot )
+		{
+	        if ( exportRoot == null )
+	        {
+	        	return false;
+	        }
+	        
+	        var IDTranslateMap = new Dictionary<int , Vector3>();
+		    for ( int i = 0; i < exportRoot.transform.childCount; i++ )
+		    {
+		       	Transform child = exportRoot.transform.GetChild( i );
+		       	if ( child == null )
+		       	{
+		       		continue;
+		       	}
+
+	            
+	            if ( !CalcNormalizedTransform( child , ref IDTranslateMap ) )
+		       	{
+		       		return false;
+		       	}
+		    }
+
+		    
+		    
+		    for ( int i = 0; i < exportRoot.transform.childCount; i++ )
+		    {
+		       	Transform child = exportRoot.transform.GetChild( i );
+		       	if ( child == null )
+		       	{
+		       		continue;
+		       	}
+		       	
+		       	
+	            if ( !AssignNormWorldMat( child , IDTranslateMap ) )
+		       	{
+		       		return false;
+		       	}
+		    }
+
+		    
+		    
+		    for ( int i = 0; i < exportRoot.transform.childCount; i++ )
+		    {
+		       	Transform child = exportRoot.transform.GetChild( i );
+		       	if ( child == null )
+		       	{
+		       		continue;
+		       	}
+		    	
+		    	
+		    	if ( !ReCalcBindposes( child ) )
+		       	{
+		       		return false;
+		       	}
+		    }
+			
+			
+		    return true;
+		}
+		
+		private static void MakeBoneTable( Transform node , ref List<(string name , Transform transform)> BoneTable )
+		{
+	        if ( node == null )
+	        {
+	        	return;
+	        }
+	        
+		    var skinRenderer = node.GetComponent<SkinnedMeshRenderer>();
+		    if ( skinRenderer != null )
+		    {
+		        foreach ( var bone in skinRenderer.bones )
+		        {
+		        	var nameTuple = ( bone.name, bone );
+		            if ( !BoneTable.Contains( nameTuple ) )
+		            {
+		                BoneTable.Add( nameTuple );
+		            }
+		        }
+		    }
+
+		    for ( int i = 0; i < node.transform.childCount; i++ )
+		    {
+		       	Transform child = node.transform.GetChild( i );
+		    	if ( child == null )
+		    	{
+		    		continue;
+		    	}
+		    
+		        MakeBoneTable( child , ref BoneTable );
+		    }
+		}
+		
+		private static void FindSameNameBone( List<(string name , Transform transform)> BoneTable , ref List<string> NameTable , ref Dictionary<string , List<Transform>> SameNameBones )
+		{
+	    	foreach ( var tuple in BoneTable )
+	    	{
+	        	string boneName = tuple.name;
+	        	Transform transform = tuple.transform;
+	        	
+	        	if ( NameTable.Contains( boneName ) )
+	        	{
+	        		if ( !SameNameBones.ContainsKey( boneName ) )
+	                {
+	                    SameNameBones.Add( boneName , new List<Transform>() );
+	                }
+	                SameNameBones[ boneName ].Add( transform );
+	        	}
+	        	else
+	        	{
+	            	NameTable.Add( boneName );
+	        	}
+	    	}
+		}
+		
+		private static bool CalcNormalizedTransform( Transform node , ref Dictionary<int , Vector3> IDTranslateMap )
+		{
+			if ( node == null )
+			{
+				return false;
+			}
+			
+            Matrix4x4 m = node.localToWorldMatrix;
+            var translate = new Vector3( m[ 0 , 3 ] , m[ 1 , 3 ] , m[ 2 , 3 ] );
+            var randslatePosInv = Matrix4x4.Translate( translate ).inverse;
+            IDTranslateMap[ node.GetInstanceID() ] = translate;
+			
+		    var skin = node.GetComponent<SkinnedMeshRenderer>();
+		    var mr = node.GetComponent<MeshRenderer>();
+		    var mf = node.GetComponent<MeshFilter>();
+		    
+		    if ( skin != null )
+		    {
+		        skin.sharedMesh = GameObject.Instantiate( skin.sharedMesh );
+		        var bakedMesh = new Mesh();
+		        skin.BakeMesh( bakedMesh );
+		        
+		        var matrix = randslatePosInv;
+		        if ( !DeformMesh( skin.sharedMesh , bakedMesh , matrix ) )
+		        {
+		        	return false;
+		        }
+		    }
+		    else if ( mr != null && mf != null )
+		    {
+		        mf.sharedMesh = GameObject.Instantiate( mf.sharedMesh );
+		        var matrix = randslatePosInv * m;
+		        if ( !DeformMesh( mf.sharedMesh , null , matrix ) )
+		        {
+		        	return false;
+		        }
+		    }
+
+		    for ( int i = 0; i < node.childCount; i++ )
+		    {
+		       	var child = node.GetChild( i );
+		    	if ( child == null )
+		    	{
+		    		continue;
+		    	}
+		    	
+		        if ( !CalcNormalizedTransform( child , ref IDTranslateMap ) )
+		        {
+		        	return false;
+		        }
+		    }
+		    
+		    return true;
+		}
+		
+		private static bool DeformMesh( Mesh DstMesh , Mesh bakedMesh , Matrix4x4 DeformedMat )
+		{
+	        if ( DstMesh == null )
+	        {
+	        	return false;
+	        }
+	        
+		    if ( bakedMesh != null )
+		    {
+		        if ( bakedMesh.vertices != null && bakedMesh.vertices.Length != 0 ) DstMesh.vertices = bakedMesh.vertices;
+		        if ( bakedMesh.normals != null && bakedMesh.normals.Length != 0 ) DstMesh.RecalculateNormals();
+		        if ( bakedMesh.tangents != null && bakedMesh.tangents.Length != 0 ) DstMesh.RecalculateTangents();
+		    }
+	        
+	        Vector3[] m_vertices = DstMesh.vertices;
+	        Vector3[] m_normals = DstMesh.normals;
+	        Vector4[] m_tangents = DstMesh.tangents;
+		    if ( m_vertices != null )
+		    {
+		        for ( int i = 0; i < m_vertices.Length; i++ )
+		        {
+		            Vector3 m = DeformedMat.MultiplyPoint( m_vertices[ i ] );
+		            m_vertices[ i ] = m;
+		        }
+		        DstMesh.vertices = m_vertices;
+		    }
+		    if ( m_normals != null )
+		    {
+		        for ( int i = 0; i < m_normals.Length; i++ )
+		        {
+		            Vector3 m = DeformedMat.MultiplyVector( m_normals[ i ] );
+		            m = m.normalized;
+		            m_normals[ i ] = m;
+		        }
+		        DstMesh.normals = m_normals;
+		    }
+		    if ( m_tangents != null )
+		    {
+		        for ( int i = 0; i < m_tangents.Length; i++ )
+		        {
+		            var m = DeformedMat.MultiplyVector( m_tangents[ i ] );
+		            m = m.normalized;
+		            m_tangents[ i ] = new Vector4( m.x , m.y , m.z , m_tangents[ i ].w );
+		        }
+		        DstMesh.tangents = m_tangents;
+		    }
+		    
+		    return true;
+		}
+		
+		private static bool AssignNormWorldMat( Transform node , Dictionary<int , Vector3> IDTranslateMap )
+		{
+			if ( node == null )
+			{
+				return false;
+			}
+
+			Vector3 outPos = Vector3.zero;
+		    if ( IDTranslateMap.TryGetValue( node.GetInstanceID() , out outPos ) )
+		    {
+				node.position = outPos;
+				node.rotation = Quaternion.identity;
+				node.localScale = Vector3.one;
+			}
+			
+		    for ( int i = 0; i < node.childCount; i++ )
+		    {
+		       	var child = node.GetChild( i );
+		    	if ( child == null )
+		    	{
+		    		continue;
+		    	}
+		    	
+		        if ( !AssignNormWorldMat( child , IDTranslateMap ) )
+		        {
+		        	return false;
+		        }
+		    }
+		    
+		    return true;
+		}
+
+		private static bool ReCalcBindposes( Transform node )
+		{
+			if ( node == null )
+			{
+				return false;
+			}
+			
+		    var skinRenderer = node.GetComponent<SkinnedMeshRenderer>();
+		    if ( skinRenderer != null )
+		    {
+	            var rootBone = skinRenderer.rootBone;
+		        if ( rootBone == null )
+		        {
+		        	return false;
+		        }
+		        
+		        var bindMats = new Matrix4x4[ skinRenderer.bones.Length ];
+		        for ( int i = 0; i < skinRenderer.bones.Length; i++ )
+		        {
+		            var bone = skinRenderer.bones[ i ];
+		            var mat = rootBone.localToWorldMatrix.inverse * bone.localToWorldMatrix;
+		            var bindMat = mat.inverse;
+		            bindMats[ i ] = bindMat;
+		        }
+		        skinRenderer.sharedMesh.bindposes = bindMats;
+		    }
+
+		    for ( int i = 0; i < node.transform.childCount; i++ )
+		    {
+		       	Transform child = node.transform.GetChild( i );
+		    	if ( child == null )
+		    	{
+		    		continue;
+		    	}
+		    
+		        if ( !ReCalcBindposes( child ) )
+		        {
+		        	return false
+		        ;
+		        }
+		    }
+		    
+		    return true;
+		}
+	}
+}
