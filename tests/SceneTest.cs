@@ -1,0 +1,46 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Threading.Tasks;
+using HEOExporter;
+using HEOExporter.HEO;
+using HEOExporter.HEOComponent;
+using UnityEngine;
+using Xunit;
+using Object = UnityEngine.Object;
+
+// The stand-in's scene and settings are global.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace HELMediator.Tests
+{
+    // Builds scenes as the Unity editor would and clears them after each test.
+    public abstract class SceneTest : IDisposable
+    {
+        private readonly List<GameObject> m_Roots = new List<GameObject>();
+
+        protected GameObject Node(string name, GameObject parent = null, float x = 0, float y = 0, float z = 0)
+        {
+            var gameObject = new GameObject(name);
+            if (parent != null)
+                gameObject.transform.parent = parent.transform;
+            else
+                m_Roots.Add(gameObject);
+            gameObject.transform.localPosition = new Vector3(x, y, z);
+            return gameObject;
+        }
+
+        protected static Task<CHEOGameObject> Export(GameObject root, HEODracoSettings draco = null, HEOExportSettings settings = null)
+            => CHEOExporter.Export(root, draco ?? new HEODracoSettings(false, 0, 0, 0, 0), settings);
+
+        // The storage of the node's first component of that kind.
+        protected static CHEOInternalDataStorage Storage<T>(CHEOGameObject node) where T : IHEOComponent
+            => node.GetHEOComponentList().OfType<T>().First().InternalDataStorage;
+
+        public void Dispose()
+        {
+            foreach (var root in m_Roots)
+                Object.DestroyImmediate(root);
+        }
+    }
+}
