@@ -30,6 +30,14 @@ namespace HELMediator.Tests
             return gameObject;
         }
 
+        protected static Mesh NewMesh(Vector3[] vertices, params int[][] submeshes)
+        {
+            var mesh = new Mesh { vertices = vertices };
+            for (int i = 0; i < submeshes.Length; i++)
+                mesh.SetTriangles(submeshes[i], i);
+            return mesh;
+        }
+
         protected static Task<CHEOGameObject> Export(GameObject root, HEODracoSettings draco = null, HEOExportSettings settings = null)
             => CHEOExporter.Export(root, draco ?? new HEODracoSettings(false, 0, 0, 0, 0), settings);
 
