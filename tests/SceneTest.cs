@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using HEOExporter;
@@ -40,6 +41,23 @@ namespace HELMediator.Tests
 
         protected static Task<CHEOGameObject> Export(GameObject root, HEODracoSettings draco = null, HEOExportSettings settings = null)
             => CHEOExporter.Export(root, draco ?? new HEODracoSettings(false, 0, 0, 0, 0), settings);
+
+        // What the action writes to the console (Debug writes there).
+        protected static async Task<string> Log(Func<Task> action)
+        {
+            var previous = Console.Out;
+            var writer = new StringWriter();
+            Console.SetOut(writer);
+            try
+            {
+                await action();
+            }
+            finally
+            {
+                Console.SetOut(previous);
+            }
+            return writer.ToString();
+        }
 
         // The storage of the node's first component of that kind.
         protected static CHEOInternalDataStorage Storage<T>(CHEOGameObject node) where T : IHEOComponent
