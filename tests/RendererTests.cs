@@ -15,16 +15,6 @@ namespace HELMediator.Tests
     {
         private static readonly Vector3[] s_Quad = { new Vector3(0, 0, 0), new Vector3(0, 1, 0), new Vector3(1, 1, 0), new Vector3(1, 0, 0) };
 
-        private static SkinnedMeshRenderer Skin(GameObject node, int bindposeCount, params GameObject[] bones)
-        {
-            var skin = node.AddComponent<SkinnedMeshRenderer>();
-            skin.sharedMesh = NewMesh(s_Quad, new[] { 0, 1, 2, 0, 2, 3 });
-            skin.sharedMesh.bindposes = bones.Take(bindposeCount).Select(bone => bone.transform.localToWorldMatrix.inverse * node.transform.localToWorldMatrix).ToArray();
-            skin.bones = bones.Select(bone => bone.transform).ToArray();
-            skin.rootBone = skin.bones[0];
-            return skin;
-        }
-
         [Fact]
         public async Task ExportsMeshAndSkinnedRenderers()
         {
@@ -41,7 +31,7 @@ namespace HELMediator.Tests
             disabled.AddComponent<MeshFilter>().sharedMesh = mesh;
             disabled.AddComponent<MeshRenderer>().enabled = false;
             var bones = new[] { Node("BoneA", root, 0, 1, 0), Node("BoneB", root, 0, 2, 0) };
-            Skin(skinned, 2, bones);
+            Skin(skinned, NewMesh(s_Quad, new[] { 0, 1, 2 }), bones);
 
             var children = (await Export(root)).GetChildObjectList();
 
@@ -68,7 +58,8 @@ namespace HELMediator.Tests
         public async Task FailsWhenBonesAndBindPosesDiffer()
         {
             var root = Node("Root");
-            Skin(Node("Skinned", root), 1, Node("BoneA", root), Node("BoneB", root));
+            var skin = Skin(Node("Skinned", root), NewMesh(s_Quad), Node("BoneA", root), Node("BoneB", root));
+            skin.sharedMesh.bindposes = skin.sharedMesh.bindposes.Take(1).ToArray();
 
             Exception error = null;
             var log = await Log(async () => error = await Assert.ThrowsAsync<Exception>(() => Export(root)));

@@ -39,8 +39,26 @@ namespace HELMediator.Tests
             return mesh;
         }
 
+        // Bound in the bones' current pose; the first bone is the root bone.
+        protected static SkinnedMeshRenderer Skin(GameObject node, Mesh mesh, params GameObject[] bones)
+        {
+            var skin = node.AddComponent<SkinnedMeshRenderer>();
+            mesh.bindposes = bones.Select(bone => bone.transform.localToWorldMatrix.inverse * node.transform.localToWorldMatrix).ToArray();
+            skin.sharedMesh = mesh;
+            skin.bones = bones.Select(bone => bone.transform).ToArray();
+            skin.rootBone = skin.bones[0];
+            return skin;
+        }
+
         protected static Task<CHEOGameObject> Export(GameObject root, HEODracoSettings draco = null, HEOExportSettings settings = null)
             => CHEOExporter.Export(root, draco ?? new HEODracoSettings(false, 0, 0, 0, 0), settings);
+
+        protected static void Near(System.Numerics.Vector3[] expected, System.Numerics.Vector3[] actual)
+        {
+            Assert.Equal(expected.Length, actual.Length);
+            for (int i = 0; i < expected.Length; i++)
+                Assert.True(System.Numerics.Vector3.Distance(expected[i], actual[i]) < 1e-5f, $"expected {expected[i]}, got {actual[i]}");
+        }
 
         // What the action writes to the console (Debug writes there).
         protected static async Task<string> Log(Func<Task> action)
