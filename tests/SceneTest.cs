@@ -85,6 +85,8 @@ namespace HELMediator.Tests
         {
             foreach (var root in m_Roots)
                 Object.DestroyImmediate(root);
+            LightmapSettings.lightmaps = new LightmapData[0];
+            UnityEditor.EditorUserBuildSettings.activeBuildTarget = UnityEditor.BuildTarget.StandaloneWindows64;
         }
     }
 }
