@@ -95,10 +95,11 @@ namespace UnityEngine
         {
             var uSums = new Numerics.Vector3[vertexCount];
             var vSums = new Numerics.Vector3[vertexCount];
+            var uv = m_UV.Length == vertexCount ? m_UV : new Vector2[vertexCount];
             foreach (var (a, b, c) in Triangles())
             {
                 Numerics.Vector3 edge1 = Position(b) - Position(a), edge2 = Position(c) - Position(a);
-                float du1 = m_UV[b].x - m_UV[a].x, dv1 = m_UV[b].y - m_UV[a].y, du2 = m_UV[c].x - m_UV[a].x, dv2 = m_UV[c].y - m_UV[a].y;
+                float du1 = uv[b].x - uv[a].x, dv1 = uv[b].y - uv[a].y, du2 = uv[c].x - uv[a].x, dv2 = uv[c].y - uv[a].y;
                 var determinant = du1 * dv2 - du2 * dv1;
                 if (determinant == 0)
                     continue;
@@ -158,7 +159,7 @@ namespace UnityEngine
             get
             {
                 var matrix = transform.localToWorldMatrix;
-                var vertices = renderedMesh ? renderedMesh.vertices : new[] { Vector3.zero };
+                var vertices = (renderedMesh ? renderedMesh.vertices : new Vector3[0]).DefaultIfEmpty(Vector3.zero);
                 return Bounds.FromPoints(vertices.Select(vertex => matrix.MultiplyPoint(vertex).ToNumerics()));
             }
         }
