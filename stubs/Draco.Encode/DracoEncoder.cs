@@ -92,7 +92,8 @@ namespace Draco.Encode
             for (int component = 0; component < componentCount; component++)
             {
                 var column = Enumerable.Range(0, result.Length / componentCount).Select(i => i * componentCount + component).ToArray();
-                float min = column.Select(i => result[i]).DefaultIfEmpty().Min(), max = column.Select(i => result[i]).DefaultIfEmpty().Max();
+                var columnValues = column.Select(i => result[i]).DefaultIfEmpty().ToArray();
+                float min = columnValues.Min(), max = columnValues.Max();
                 var step = (max - min) / ((1 << bits) - 1);
                 if (step > 0)
                     foreach (var i in column)

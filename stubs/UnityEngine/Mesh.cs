@@ -62,9 +62,12 @@ namespace UnityEngine
         {
             var index = m_BlendShapes.FindIndex(shape => shape.name == shapeName);
             if (index < 0)
+            {
                 m_BlendShapes.Add((shapeName, new List<Vector3[][]>()));
+                index = m_BlendShapes.Count - 1;
+            }
             var frame = new[] { deltaVertices, deltaNormals, deltaTangents }.Select(deltas => deltas != null ? Copy(deltas) : new Vector3[vertexCount]);
-            m_BlendShapes[index < 0 ? m_BlendShapes.Count - 1 : index].frames.Add(frame.ToArray());
+            m_BlendShapes[index].frames.Add(frame.ToArray());
         }
 
         public void GetBlendShapeFrameVertices(int shapeIndex, int frameIndex, Vector3[] deltaVertices, Vector3[] deltaNormals, Vector3[] deltaTangents)
