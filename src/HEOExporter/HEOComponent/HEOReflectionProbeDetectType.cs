@@ -7,7 +7,7 @@ namespace HEOExporter.HEOComponent
     {
         public EHEOReflectionProbeDetectType ObjectType;
 
-        public EHEOReflectionProbeDetectType m_ObjectType { get { return ObjectType; } set { ObjectType = value; } }
+        public EHEOReflectionProbeDetectType m_ObjectType => ObjectType;
 
         public CHEOInternalDataStorage InternalDataStorage { get; set; } = new CHEOInternalDataStorage();
 
