@@ -69,8 +69,6 @@ namespace UnityEngine
             this.w = w;
         }
 
-        public static implicit operator Vector4(Vector3 v) => new Vector4(v.x, v.y, v.z, 0);
-
         public static implicit operator Vector3(Vector4 v) => new Vector3(v.x, v.y, v.z);
     }
 
@@ -137,8 +135,6 @@ namespace UnityEngine
             this.b = b;
             this.a = a;
         }
-
-        public static implicit operator Color(Color32 c) => new Color(c.r / 255f, c.g / 255f, c.b / 255f, c.a / 255f);
     }
 
     // Unity's column-vector convention: m03 is the x translation. System.Numerics keeps the transpose.
