@@ -198,7 +198,10 @@ namespace UnityEngine
             var worldToLocal = transform.localToWorldMatrix.inverse;
             var bindposes = sharedMesh.bindposes;
             var skinning = bones.Select((bone, i) => (worldToLocal * bone.localToWorldMatrix * bindposes[i]).ToNumerics()).ToArray();
-            var matrices = sharedMesh.boneWeights.Length == 0 ? sharedMesh.vertices.Select(_ => Numerics.Matrix4x4.Identity).ToArray() : sharedMesh.boneWeights.Select(w => skinning[w.boneIndex0] * w.weight0 + skinning[w.boneIndex1] * w.weight1 + skinning[w.boneIndex2] * w.weight2 + skinning[w.boneIndex3] * w.weight3).ToArray();
+            var weights = sharedMesh.boneWeights;
+            var matrices = weights.Length == 0
+                ? sharedMesh.vertices.Select(_ => Numerics.Matrix4x4.Identity).ToArray()
+                : weights.Select(w => skinning[w.boneIndex0] * w.weight0 + skinning[w.boneIndex1] * w.weight1 + skinning[w.boneIndex2] * w.weight2 + skinning[w.boneIndex3] * w.weight3).ToArray();
             mesh.vertices = sharedMesh.vertices.Select((v, i) => Vector3.FromNumerics(Numerics.Vector3.Transform(v.ToNumerics(), matrices[i]))).ToArray();
             mesh.normals = sharedMesh.normals.Select((n, i) => Vector3.FromNumerics(Numerics.Vector3.TransformNormal(n.ToNumerics(), matrices[i])).normalized).ToArray();
             mesh.tangents = sharedMesh.tangents.Select((t, i) =>
