@@ -13,7 +13,8 @@ namespace HELMediator.Tests
 {
     public class AnimatorTests : SceneTest
     {
-        // Avatar (humanoid Animator): Body (skinned, root bone Hips), Hips > Spine, Secondary (a spring bone on Spine, colliders on Hips).
+        // Avatar (humanoid Animator): Body (skinned, root bone Hips), Hips > Spine, Secondary (a spring bone on Spine, colliders on Hips,
+        // each list with an empty slot first), NoRootBone (skinned, no root bone).
         private (GameObject avatar, Animator animator, GameObject spine) Rig()
         {
             var avatar = Node("Avatar");
@@ -26,9 +27,10 @@ namespace HELMediator.Tests
             var colliders = hips.AddComponent<VRMSpringBoneColliderGroup>();
             colliders.Colliders = new[] { new VRMSpringBoneColliderGroup.SphereCollider { Offset = new Vector3(0, 0.1f, 0), Radius = 0.2f } };
             var springBone = Node("Secondary", avatar).AddComponent<VRMSpringBone>();
-            springBone.RootBones.Add(spine.transform);
-            springBone.ColliderGroups = new[] { colliders };
+            springBone.RootBones.AddRange(new[] { null, spine.transform });
+            springBone.ColliderGroups = new[] { null, colliders };
             (springBone.m_stiffnessForce, springBone.m_gravityPower, springBone.m_dragForce, springBone.m_hitRadius) = (1, 2, 0.5f, 0.05f);
+            Node("NoRootBone", avatar).AddComponent<SkinnedMeshRenderer>();
             return (avatar, animator, spine);
         }
 

@@ -18,7 +18,7 @@ namespace HELMediator.Tests
 
         private static bool CopyLeft() => Object.FindObjectsOfType(typeof(Transform)).Any(transform => transform.name.EndsWith("(Clone)"));
 
-        // Avatar: Body (skinned on Hips and Spine, which is turned and scaled), Hips > Spine > Tip, and a turned static Hat.
+        // Avatar: Body (skinned on Hips and Spine, which is turned and scaled), Hips > Spine > Tip, a turned static Hat, and a skin without mesh.
         private (GameObject avatar, SkinnedMeshRenderer skin, Transform spine) Rig()
         {
             var avatar = Node("Avatar");
@@ -35,6 +35,7 @@ namespace HELMediator.Tests
             hat.transform.localRotation = Quaternion.Euler(0, 90, 0);
             hat.AddComponent<MeshFilter>().sharedMesh = NewMesh(new[] { new Vector3(1, 0, 0) });
             hat.AddComponent<MeshRenderer>();
+            Node("NoMesh", avatar).AddComponent<SkinnedMeshRenderer>();
             return (avatar, skin, spine.transform);
         }
 
@@ -71,7 +72,7 @@ namespace HELMediator.Tests
             var (avatar, skin, spine) = Rig();
             var posed = Baked(skin);
             N.Vector3[] bakedCopy = null;
-            CHEOExporter.OnExported += () => bakedCopy = Baked(Object.FindObjectsOfType(typeof(SkinnedMeshRenderer)).Cast<SkinnedMeshRenderer>().Single(s => s != skin));
+            CHEOExporter.OnExported += () => bakedCopy = Baked(Object.FindObjectsOfType(typeof(SkinnedMeshRenderer)).Cast<SkinnedMeshRenderer>().Single(s => s != skin && s.sharedMesh));
 
             var heoAvatar = await Export(avatar, settings: s_Normalize);
 

@@ -32,6 +32,7 @@ namespace HELMediator.Tests
             disabled.AddComponent<MeshRenderer>().enabled = false;
             var bones = new[] { Node("BoneA", root, 0, 1, 0), Node("BoneB", root, 0, 2, 0) };
             Skin(skinned, NewMesh(s_Quad, new[] { 0, 1, 2 }), bones);
+            Node("NoMesh", root).AddComponent<SkinnedMeshRenderer>();
 
             var children = (await Export(root)).GetChildObjectList();
 

@@ -67,7 +67,8 @@ namespace HELMediator.Tests
             var flipped = faces.Select(face => Enumerable.Range(0, 128 * 128).Select(i => (Color32)face[(127 - i / 128) * 128 + i % 128]).ToArray());
             var root = Node("Root");
             var probe = Probe("Probe", root, 0, 4);
-            (probe.boxProjection, probe.center, probe.bakedTexture) = (true, new Vector3(0, 1, 0), cubemap);
+            // The resolution setting was changed after baking.
+            (probe.boxProjection, probe.center, probe.bakedTexture, probe.resolution) = (true, new Vector3(0, 1, 0), cubemap, 256);
             var material = new Material(new Shader("Sky", ("_Cube", UnityEngine.Rendering.ShaderPropertyType.Texture)));
             material.SetTexture("_Cube", cubemap);
             var sky = Node("Sky", root);

@@ -35,6 +35,8 @@ namespace HELMediator.ProvideModule
                     skinnedMeshRenderer = null;
                     return true;
                 }
+                if (!skinnedMeshRenderer.sharedMesh)
+                    return true;
                 var bones = skinnedMeshRenderer.bones;
                 var bindPoses = skinnedMeshRenderer.sharedMesh.bindposes;
                 var helBones = new HELBone[bones.Length];

@@ -17,7 +17,7 @@ namespace HELMediator.ProvideModule
                 heoReflectionProbe.InternalDataStorage.Add("Center", new Vector3(reflectionProbe.center.x, reflectionProbe.center.y, reflectionProbe.center.z));
                 heoReflectionProbe.InternalDataStorage.Add("Size", new Vector3(reflectionProbe.size.x, reflectionProbe.size.y, reflectionProbe.size.z));
                 int val = 1;
-                int resolution = reflectionProbe.resolution;
+                int resolution = reflectionProbe.bakedTexture ? reflectionProbe.bakedTexture.width : reflectionProbe.resolution;
                 while (resolution > 1)
                 {
                     resolution /= 2;
@@ -38,7 +38,7 @@ namespace HELMediator.ProvideModule
         {
             List<byte[]> pngBinaryList = new List<byte[]>();
             var bakedTexture = reflectionProbe.bakedTexture as Cubemap;
-            var resolution = reflectionProbe.resolution;
+            var resolution = bakedTexture.width;
             for (int i = 0; i < 6; i++)
             {
                 var colors = bakedTexture.GetPixels((CubemapFace)i);

@@ -165,7 +165,7 @@ namespace HELMediator.ProvideModule
             var colliderGroupDict = new Dictionary<int, List<(System.Numerics.Vector3 offset, float radius)>>();
             foreach (object colliderGroup in colliderGroups)
             {
-                GameObject colliderObj = (colliderGroup as Component).gameObject;
+                GameObject colliderObj = (colliderGroup as Component) ? ((Component)colliderGroup).gameObject : null;
                 if (colliderObj == null)
                     continue;
 
@@ -233,7 +233,8 @@ namespace HELMediator.ProvideModule
 
             foreach (Transform rootBone in ((List<Transform>)rootBones))
             {
-                heoSpringBone.RootBoneIDList.Add(rootBone.gameObject.GetInstanceID());
+                if (rootBone != null)
+                    heoSpringBone.RootBoneIDList.Add(rootBone.gameObject.GetInstanceID());
             }
 
             heoSpringBone.ColliderGroups = colliderGroupDict;
@@ -304,7 +305,8 @@ namespace HELMediator.ProvideModule
             var renderers = gameObject.GetComponentsInChildren<SkinnedMeshRenderer>();
 
             foreach (var renderer in renderers)
-                rootBonesList.Add(renderer.rootBone);
+                if (renderer.rootBone != null)
+                    rootBonesList.Add(renderer.rootBone);
 
             return rootBonesList;
         }

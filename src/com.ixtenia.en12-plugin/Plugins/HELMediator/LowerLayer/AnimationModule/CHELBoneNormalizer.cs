@@ -184,7 +184,7 @@ namespace HELMediator.AnimationModule
 		    var mr = node.GetComponent<MeshRenderer>();
 		    var mf = node.GetComponent<MeshFilter>();
 		    
-		    if ( skin != null )
+		    if ( skin != null && skin.sharedMesh != null )
 		    {
 		        skin.sharedMesh = GameObject.Instantiate( skin.sharedMesh );
 		        var bakedMesh = new Mesh();
@@ -313,7 +313,7 @@ namespace HELMediator.AnimationModule
 			}
 			
 		    var skinRenderer = node.GetComponent<SkinnedMeshRenderer>();
-		    if ( skinRenderer != null )
+		    if ( skinRenderer != null && skinRenderer.sharedMesh != null )
 		    {
 	            var rootBone = skinRenderer.rootBone;
 		        if ( rootBone == null )

@@ -9,12 +9,14 @@ namespace HELMediator.ImageModule
             var DstTexture = new Texture2D( Width , Height );
 	        if ( !ImageConversion.LoadImage(DstTexture, FileImage) )
 	        {
+	        	Object.DestroyImmediate( DstTexture );
 	        	return true;
 	        }
 		    
 		    var Pixels32 = DstTexture.GetPixels32();
 	        if ( Pixels32 == null )
 	        {
+	        	Object.DestroyImmediate( DstTexture );
 	        	return true;
 	        }
 		    
@@ -22,10 +24,12 @@ namespace HELMediator.ImageModule
 	        {
 	            if ( p.a != 255 )
 	            {
+	                Object.DestroyImmediate( DstTexture );
 	                return true;
 	            }
 	        }
 		
+			Object.DestroyImmediate( DstTexture );
 			return false;
 		}
 	}
