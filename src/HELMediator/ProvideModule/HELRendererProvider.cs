@@ -452,7 +452,7 @@ namespace HELMediator.ProvideModule
                 {
                     if (heoCustomShader != null)
                     {
-                        int rootMatInstanceId = ((IHEOComponent)heoCustomShader).InternalDataStorage.Get<int>("InstanceID");
+                        int rootMatInstanceId = heoCustomShader.InternalDataStorage.Get<int>("InstanceID");
                         List<int> materialIndexList = new List<int> ();
                         if (dict.TryGetValue(rootMatInstanceId, out materialIndexList))
                         {
@@ -508,7 +508,7 @@ namespace HELMediator.ProvideModule
 
             renderer.GetClosestReflectionProbes(equalRendererBlendInfos);
             var  highestWeight = 0.0f;
-            var  reflectionProbe = (ReflectionProbe) null;
+            ReflectionProbe reflectionProbe = null;
 
             for (var i = 0; i < equalRendererBlendInfos.Count; i++)
             {
@@ -533,7 +533,7 @@ namespace HELMediator.ProvideModule
             }
 
             var comp = new HELReflectionProbe(reflectionProbe);
-            ((IHEOComponent)comp).Initialize();
+            comp.Initialize();
             return comp;
         }
 
