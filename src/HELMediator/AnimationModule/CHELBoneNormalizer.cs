@@ -41,8 +41,7 @@ namespace HELMediator.AnimationModule
 	            for ( int i = 0; i < pair.Value.Count; i++ )
 	            {
 	                Transform Dstnode = pair.Value[ i ];
-	                string ReplNodeName = Dstnode.name + "_" + ( i + 1 ).ToString();
-	                Dstnode.name = ReplNodeName;
+	                Dstnode.name = Dstnode.name + "_" + ( i + 1 ).ToString();
 	            }
 	        }
 	        
@@ -190,8 +189,7 @@ namespace HELMediator.AnimationModule
 		        var bakedMesh = new Mesh();
 		        skin.BakeMesh( bakedMesh );
 		        
-		        var matrix = randslatePosInv;
-		        if ( !DeformMesh( skin.sharedMesh , bakedMesh , matrix ) )
+		        if ( !DeformMesh( skin.sharedMesh , bakedMesh , randslatePosInv ) )
 		        {
 		        	return false;
 		        }
@@ -199,8 +197,7 @@ namespace HELMediator.AnimationModule
 		    else if ( mr != null && mf != null )
 		    {
 		        mf.sharedMesh = GameObject.Instantiate( mf.sharedMesh );
-		        var matrix = randslatePosInv * m;
-		        if ( !DeformMesh( mf.sharedMesh , null , matrix ) )
+		        if ( !DeformMesh( mf.sharedMesh , null , randslatePosInv * m ) )
 		        {
 		        	return false;
 		        }
@@ -244,8 +241,7 @@ namespace HELMediator.AnimationModule
 		    {
 		        for ( int i = 0; i < m_vertices.Length; i++ )
 		        {
-		            Vector3 m = DeformedMat.MultiplyPoint( m_vertices[ i ] );
-		            m_vertices[ i ] = m;
+		            m_vertices[ i ] = DeformedMat.MultiplyPoint( m_vertices[ i ] );
 		        }
 		        DstMesh.vertices = m_vertices;
 		    }
@@ -253,9 +249,7 @@ namespace HELMediator.AnimationModule
 		    {
 		        for ( int i = 0; i < m_normals.Length; i++ )
 		        {
-		            Vector3 m = DeformedMat.MultiplyVector( m_normals[ i ] );
-		            m = m.normalized;
-		            m_normals[ i ] = m;
+		            m_normals[ i ] = DeformedMat.MultiplyVector( m_normals[ i ] ).normalized;
 		        }
 		        DstMesh.normals = m_normals;
 		    }
@@ -263,8 +257,7 @@ namespace HELMediator.AnimationModule
 		    {
 		        for ( int i = 0; i < m_tangents.Length; i++ )
 		        {
-		            var m = DeformedMat.MultiplyVector( m_tangents[ i ] );
-		            m = m.normalized;
+		            var m = DeformedMat.MultiplyVector( m_tangents[ i ] ).normalized;
 		            m_tangents[ i ] = new Vector4( m.x , m.y , m.z , m_tangents[ i ].w );
 		        }
 		        DstMesh.tangents = m_tangents;
@@ -280,8 +273,7 @@ namespace HELMediator.AnimationModule
 				return false;
 			}
 
-			Vector3 outPos = Vector3.zero;
-		    if ( IDTranslateMap.TryGetValue( node.GetInstanceID() , out outPos ) )
+		    if ( IDTranslateMap.TryGetValue( node.GetInstanceID() , out Vector3 outPos ) )
 		    {
 				node.position = outPos;
 				node.rotation = Quaternion.identity;
@@ -325,9 +317,7 @@ namespace HELMediator.AnimationModule
 		        for ( int i = 0; i < skinRenderer.bones.Length; i++ )
 		        {
 		            var bone = skinRenderer.bones[ i ];
-		            var mat = rootBone.localToWorldMatrix.inverse * bone.localToWorldMatrix;
-		            var bindMat = mat.inverse;
-		            bindMats[ i ] = bindMat;
+		            bindMats[ i ] = ( rootBone.localToWorldMatrix.inverse * bone.localToWorldMatrix ).inverse;
 		        }
 		        skinRenderer.sharedMesh.bindposes = bindMats;
 		    }

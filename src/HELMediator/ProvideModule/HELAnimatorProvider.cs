@@ -117,8 +117,7 @@ namespace HELMediator.ProvideModule
 
                     hemKeyframeList.Add(hemKeyframe);
                 }
-                var hemCurve = new CHEMCurve(hemKeyframeList);
-                hemCurveDict.Add(hemCurveBinding, hemCurve);
+                hemCurveDict.Add(hemCurveBinding, new CHEMCurve(hemKeyframeList));
             }
             var hemClip = new CHEMClip(clip.name, hemCurveBindingList, hemCurveDict);
             heoAnimator.InternalDataStorage.Get<List<IHEMClip>>("hemClipList").Add(hemClip);
@@ -187,15 +186,12 @@ namespace HELMediator.ProvideModule
                                 if ( radius != null )
                                 {
                                     var localOffset = new System.Numerics.Vector3((float)offsetX, (float)offsetY, (float)offsetZ);
-                                    float localRaduis = (float)radius;
-
-                                    colliderGroupList.Add((localOffset, localRaduis));
+                                    colliderGroupList.Add((localOffset, (float)radius));
                                 }
                             }
                         }
                     }
-                    int colliderId = gameObjectIndexDict[colliderObj];
-                    colliderGroupDict[colliderId] = colliderGroupList;
+                    colliderGroupDict[gameObjectIndexDict[colliderObj]] = colliderGroupList;
                 }
 
             }

@@ -57,8 +57,7 @@ namespace HELMediator.ProvideModule
                    
 
 
-                    var HCSLLibSourceText = File.ReadAllText(HCSLLibPath);
-                    HCSLLibSourceList.Add(HCSLLibSourceText);
+                    HCSLLibSourceList.Add(File.ReadAllText(HCSLLibPath));
                 }
                 string[] HCSLSourceArray = HCSLLibSourceList.ToArray();
 
@@ -85,8 +84,7 @@ namespace HELMediator.ProvideModule
 
                 if (result)  //ShaderLab 변환 성공
                 {
-                    string ShaderLabString = Marshal.PtrToStringAnsi(dst);
-                    File.WriteAllText(ShaderLabFilePath, ShaderLabString);
+                    File.WriteAllText(ShaderLabFilePath, Marshal.PtrToStringAnsi(dst));
                 }
 
                 if(LogResult == 1)

@@ -61,8 +61,7 @@ namespace HELMediator.ProvideModule
                     texture.SetPixels(flippedColors);
                     texture.Apply();
 
-                    var pngBinary = texture.EncodeToPNG();
-                    pngBinaryList.Add(pngBinary);
+                    pngBinaryList.Add(texture.EncodeToPNG());
                 }
             }
 

@@ -32,7 +32,6 @@ namespace HELMediator.ProvideModule
                 var skinnedMeshRenderer = gameObject.GetComponent<SkinnedMeshRenderer>();
                 if (!skinnedMeshRenderer.enabled)
                 {
-                    skinnedMeshRenderer = null;
                     return true;
                 }
                 if (!skinnedMeshRenderer.sharedMesh)
@@ -48,8 +47,7 @@ namespace HELMediator.ProvideModule
                 for (int i = 0; i < bones.Length; i++)
                 {
                     var bone = bones[i];
-                    var bindPos = bindPoses[i];
-                    var invTranspose = bindPos.inverse.transpose;
+                    var invTranspose = bindPoses[i].inverse.transpose;
                     if (bone != null)
                         helBones[i] = new HELBone(bone.gameObject.name, new Numerics.Matrix4x4(invTranspose.m00, invTranspose.m01, invTranspose.m02, invTranspose.m03, invTranspose.m10, invTranspose.m11, invTranspose.m12, invTranspose.m13, invTranspose.m20, invTranspose.m21, invTranspose.m22, invTranspose.m23, invTranspose.m30, invTranspose.m31, invTranspose.m32, invTranspose.m33), bone.gameObject.GetInstanceID());
                 }
@@ -191,8 +189,7 @@ namespace HELMediator.ProvideModule
             {
                 var indices  = new Numerics.Vector4(boneWeight.boneIndex0, boneWeight.boneIndex1, boneWeight.boneIndex2, boneWeight.boneIndex3);
                 var weights  = new Numerics.Vector4(boneWeight.weight0, boneWeight.weight1, boneWeight.weight2, boneWeight.weight3);
-                var helWeight= new HELBoneWeight(indices, weights);
-                boneWeights.Add(helWeight);
+                boneWeights.Add(new HELBoneWeight(indices, weights));
             }
             var  subMeshCount       = mesh.subMeshCount;
             var  indicesList        = new List<int[]>();
@@ -205,8 +202,7 @@ namespace HELMediator.ProvideModule
             var  blendShapeNames    = new List<string>();
             for (int i = 0; i < blendShapeCount; i++)
             {
-                string shapeName = mesh.GetBlendShapeName(i);
-                blendShapeNames.Add(shapeName);
+                blendShapeNames.Add(mesh.GetBlendShapeName(i));
             }
             return new HELVertexBuffer(vertices, normals, tangents, uv, uv2, colors, boneWeights, subMeshCount, indicesList, blendShapeCount, vertexCount, blendShapeNames);
         }
@@ -357,14 +353,12 @@ namespace HELMediator.ProvideModule
                             break;
                         case ShaderPropertyType.Float:
                         {
-                            var num = material.GetFloat(propertyName);
-                            heoMaterial.AddFloatProperty(propertyName, num);
+                            heoMaterial.AddFloatProperty(propertyName, material.GetFloat(propertyName));
                         }
                             break;
                         case ShaderPropertyType.Range:
                         {
-                            var range = material.GetFloat(propertyName);
-                            heoMaterial.AddFloatProperty(propertyName, range);
+                            heoMaterial.AddFloatProperty(propertyName, material.GetFloat(propertyName));
                         }
                             break;
                         case ShaderPropertyType.Texture:
@@ -424,8 +418,7 @@ namespace HELMediator.ProvideModule
                             break;
                         case ShaderPropertyType.Int:
                         {
-                            var num = material.GetInt(propertyName);
-                            heoMaterial.AddIntProperty(propertyName, num);
+                            heoMaterial.AddIntProperty(propertyName, material.GetInt(propertyName));
                         }
                             break;
                         default:
@@ -453,8 +446,7 @@ namespace HELMediator.ProvideModule
                     if (heoCustomShader != null)
                     {
                         int rootMatInstanceId = heoCustomShader.InternalDataStorage.Get<int>("InstanceID");
-                        List<int> materialIndexList = new List<int> ();
-                        if (dict.TryGetValue(rootMatInstanceId, out materialIndexList))
+                        if (dict.TryGetValue(rootMatInstanceId, out var materialIndexList))
                         {
                             foreach (int index in materialIndexList)
                             {
@@ -714,8 +706,7 @@ namespace HELMediator.ProvideModule
             var list = new Dictionary<HELVertexAttribute, (uint attributeId, int componentCount)>();
             foreach (var vertAttrib in vertexAttributes)
             {
-                var helVertexAttrib = CastToHELVertexAttribute(vertAttrib.Key);
-                list.Add(helVertexAttrib, vertAttrib.Value);
+                list.Add(CastToHELVertexAttribute(vertAttrib.Key), vertAttrib.Value);
             }
             return list;
         }

@@ -34,8 +34,7 @@ namespace HELMediator.TextureModule
                 tex2d.SetPixels(readableColor);
                 tex2d.Apply();
 
-                byte[] texBinary = tex2d.EncodeToPNG();
-                fileBinary.Add(texBinary);
+                fileBinary.Add(tex2d.EncodeToPNG());
             }
             return fileBinary;
         }
