@@ -176,7 +176,7 @@ namespace HELMediator.AnimationModule
 			
             Matrix4x4 m = node.localToWorldMatrix;
             var translate = new Vector3( m[ 0 , 3 ] , m[ 1 , 3 ] , m[ 2 , 3 ] );
-            var randslatePosInv = Matrix4x4.Translate( translate ).inverse;
+            var translatePosInv = Matrix4x4.Translate( translate ).inverse;
             IDTranslateMap[ node.GetInstanceID() ] = translate;
 			
 		    var skin = node.GetComponent<SkinnedMeshRenderer>();
@@ -189,7 +189,7 @@ namespace HELMediator.AnimationModule
 		        var bakedMesh = new Mesh();
 		        skin.BakeMesh( bakedMesh );
 		        
-		        if ( !DeformMesh( skin.sharedMesh , bakedMesh , randslatePosInv ) )
+		        if ( !DeformMesh( skin.sharedMesh , bakedMesh , translatePosInv ) )
 		        {
 		        	return false;
 		        }
@@ -197,7 +197,7 @@ namespace HELMediator.AnimationModule
 		    else if ( mr != null && mf != null )
 		    {
 		        mf.sharedMesh = GameObject.Instantiate( mf.sharedMesh );
-		        if ( !DeformMesh( mf.sharedMesh , null , randslatePosInv * m ) )
+		        if ( !DeformMesh( mf.sharedMesh , null , translatePosInv * m ) )
 		        {
 		        	return false;
 		        }
@@ -234,33 +234,33 @@ namespace HELMediator.AnimationModule
 		        if ( bakedMesh.tangents != null && bakedMesh.tangents.Length != 0 ) DstMesh.RecalculateTangents();
 		    }
 	        
-	        Vector3[] m_vertices = DstMesh.vertices;
-	        Vector3[] m_normals = DstMesh.normals;
-	        Vector4[] m_tangents = DstMesh.tangents;
-		    if ( m_vertices != null )
+	        Vector3[] vertices = DstMesh.vertices;
+	        Vector3[] normals = DstMesh.normals;
+	        Vector4[] tangents = DstMesh.tangents;
+		    if ( vertices != null )
 		    {
-		        for ( int i = 0; i < m_vertices.Length; i++ )
+		        for ( int i = 0; i < vertices.Length; i++ )
 		        {
-		            m_vertices[ i ] = DeformedMat.MultiplyPoint( m_vertices[ i ] );
+		            vertices[ i ] = DeformedMat.MultiplyPoint( vertices[ i ] );
 		        }
-		        DstMesh.vertices = m_vertices;
+		        DstMesh.vertices = vertices;
 		    }
-		    if ( m_normals != null )
+		    if ( normals != null )
 		    {
-		        for ( int i = 0; i < m_normals.Length; i++ )
+		        for ( int i = 0; i < normals.Length; i++ )
 		        {
-		            m_normals[ i ] = DeformedMat.MultiplyVector( m_normals[ i ] ).normalized;
+		            normals[ i ] = DeformedMat.MultiplyVector( normals[ i ] ).normalized;
 		        }
-		        DstMesh.normals = m_normals;
+		        DstMesh.normals = normals;
 		    }
-		    if ( m_tangents != null )
+		    if ( tangents != null )
 		    {
-		        for ( int i = 0; i < m_tangents.Length; i++ )
+		        for ( int i = 0; i < tangents.Length; i++ )
 		        {
-		            var m = DeformedMat.MultiplyVector( m_tangents[ i ] ).normalized;
-		            m_tangents[ i ] = new Vector4( m.x , m.y , m.z , m_tangents[ i ].w );
+		            var m = DeformedMat.MultiplyVector( tangents[ i ] ).normalized;
+		            tangents[ i ] = new Vector4( m.x , m.y , m.z , tangents[ i ].w );
 		        }
-		        DstMesh.tangents = m_tangents;
+		        DstMesh.tangents = tangents;
 		    }
 		    
 		    return true;

@@ -21,14 +21,14 @@ namespace HELMediator.ProvideModule
             heoAnimator.InternalDataStorage.Add("heoNonHumanBoneList", new Dictionary<string, (int, bool, List<int>)>());
             bool isHuman = ((animator != null) && (animator.avatar != null) && animator.avatar.isHuman == true) ? true : false;
             heoAnimator.InternalDataStorage.Add("isHuman", isHuman);
-            var gameObjectList = new List<CHEOGameObject>();
-            var gameObjectRealList = new List<GameObject>();
+            var heoGameObjectList = new List<CHEOGameObject>();
+            var gameObjectList = new List<GameObject>();
             var gameObjectIndexDict = new Dictionary<GameObject, int>();
             
             if (heoGameObject != null)
-                FindHEOGameObject(heoGameObject, ref gameObjectList);
+                FindHEOGameObject(heoGameObject, ref heoGameObjectList);
             if (gameObject != null)
-                FindGameObject(gameObject, ref gameObjectRealList, ref gameObjectIndexDict);
+                FindGameObject(gameObject, ref gameObjectList, ref gameObjectIndexDict);
 
             List<CHEOSpringBone> heoSpringBoneList = GetHEOSpringBoneList(gameObject, ref gameObjectIndexDict);
             heoAnimator.InternalDataStorage.Add("SpringBoneList", heoSpringBoneList);
@@ -41,11 +41,11 @@ namespace HELMediator.ProvideModule
                     if (boneTransform == null)
                         continue;
 
-                    for (int j = 0; gameObjectRealList.Count() > j; ++j)
-                        if (gameObjectRealList[j] == boneTransform.gameObject)
+                    for (int j = 0; gameObjectList.Count() > j; ++j)
+                        if (gameObjectList[j] == boneTransform.gameObject)
                         {
-                            gameObjectList[j].m_Index = j;
-                            heoAnimator.InternalDataStorage.Get<Dictionary<HEOHumanBodyBones, CHEOGameObject>>("heoBoneList").Add((HEOHumanBodyBones)i, gameObjectList[j]);
+                            heoGameObjectList[j].m_Index = j;
+                            heoAnimator.InternalDataStorage.Get<Dictionary<HEOHumanBodyBones, CHEOGameObject>>("heoBoneList").Add((HEOHumanBodyBones)i, heoGameObjectList[j]);
                         }
                 }
             }
@@ -244,10 +244,10 @@ namespace HELMediator.ProvideModule
         }
         private static object GetFieldIfExist(string className, object classObj, string fieldName)
         {
-            Type vrmSpringBoneType = Type.GetType(className);
-            if (vrmSpringBoneType == null)
+            Type classType = Type.GetType(className);
+            if (classType == null)
                 return null;
-            System.Reflection.FieldInfo field = vrmSpringBoneType.GetField(fieldName, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
+            System.Reflection.FieldInfo field = classType.GetField(fieldName, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
             if (field == null)
                 return null;
             return field.GetValue(classObj);

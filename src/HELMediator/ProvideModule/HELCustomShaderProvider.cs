@@ -89,14 +89,14 @@ namespace HELMediator.ProvideModule
 
                 if(LogResult == 1)
                 {
-                    string LogstString = Marshal.PtrToStringAnsi(Logs);
+                    string LogString = Marshal.PtrToStringAnsi(Logs);
                     if (result)
                     {
-                        UnityEngine.Debug.LogFormat("HCSL CompileLog ------------\n{0}", LogstString);
+                        UnityEngine.Debug.LogFormat("HCSL CompileLog ------------\n{0}", LogString);
                     }
                     else
                     {
-                        UnityEngine.Debug.LogErrorFormat("HCSL CompileLog ------------\n{0}", LogstString);
+                        UnityEngine.Debug.LogErrorFormat("HCSL CompileLog ------------\n{0}", LogString);
 
                     }
                 }

@@ -16,14 +16,14 @@ namespace HELMediator.ProvideModule
                 heoReflectionProbe.InternalDataStorage.Add("UseBoxProjection", reflectionProbe.boxProjection);
                 heoReflectionProbe.InternalDataStorage.Add("Center", new Vector3(reflectionProbe.center.x, reflectionProbe.center.y, reflectionProbe.center.z));
                 heoReflectionProbe.InternalDataStorage.Add("Size", new Vector3(reflectionProbe.size.x, reflectionProbe.size.y, reflectionProbe.size.z));
-                int val = 1;
+                int mipmapCount = 1;
                 int resolution = reflectionProbe.bakedTexture ? reflectionProbe.bakedTexture.width : reflectionProbe.resolution;
                 while (resolution > 1)
                 {
                     resolution /= 2;
-                    val++;
+                    mipmapCount++;
                 }
-                heoReflectionProbe.InternalDataStorage.Add("MipmapCount", val);
+                heoReflectionProbe.InternalDataStorage.Add("MipmapCount", mipmapCount);
                 if (reflectionProbe.hdr)
                 {
                     throw new Exception("HDR Error: リフレクションプローブ (" + reflectionProbe.name + ")のHDRにチェックが入っています。CubeMapが暗くなる恐れがあるのでHDRのチェックを外しリフレクションプローブのベイクをやり直してください。");

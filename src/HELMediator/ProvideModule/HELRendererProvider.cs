@@ -149,13 +149,13 @@ namespace HELMediator.ProvideModule
 
             for (int i = 0; i < unityDeltaVertices.Length; i++)
             {
-                var uv = unityDeltaVertices[i];
-                deltaVertices[i] = new Numerics.Vector3(uv.x, uv.y, uv.z);
+                var vertex = unityDeltaVertices[i];
+                deltaVertices[i] = new Numerics.Vector3(vertex.x, vertex.y, vertex.z);
             }
             for (int i = 0; i < unityDeltaNormals.Length; i++)
             {
-                var un = unityDeltaNormals[i];
-                deltaNormals[i] = new Numerics.Vector3(un.x, un.y, un.z);
+                var normal = unityDeltaNormals[i];
+                deltaNormals[i] = new Numerics.Vector3(normal.x, normal.y, normal.z);
             }
             for (int i = 0; i < unityDeltaTangents.Length; i++)
             {
@@ -215,7 +215,7 @@ namespace HELMediator.ProvideModule
         public static async Task<HELVertexBuffer> CreateDracoVertexBuffer(Mesh mesh, List<int> BoneTable, bool isHuman, CHEONodeList heoNodeList, int SelfNodeIndex, HEODracoSettings settings)
         {
             var tmpBoneWeights = mesh.boneWeights;
-            var boneWeights = RecalcHelBoneWegith(mesh, BoneTable, isHuman, heoNodeList, SelfNodeIndex);
+            var boneWeights = RecalcHelBoneWeight(mesh, BoneTable, isHuman, heoNodeList, SelfNodeIndex);
             if (boneWeights != null)
             {
                 // draco圧縮処理を行う際、BoneWeightを使用するのでここで処理する必要がある.
@@ -256,7 +256,7 @@ namespace HELMediator.ProvideModule
         /// <param name="heoNodeList"></param>
         /// <param name="SelfNodeIndex"></param>
         /// <returns></returns>
-        private static BoneWeight[] RecalcHelBoneWegith(Mesh mesh, List<int> BoneTable, bool isHuman, CHEONodeList heoNodeList, int SelfNodeIndex = 0)
+        private static BoneWeight[] RecalcHelBoneWeight(Mesh mesh, List<int> BoneTable, bool isHuman, CHEONodeList heoNodeList, int SelfNodeIndex = 0)
         {
             if (heoNodeList == null)
             {
@@ -470,8 +470,8 @@ namespace HELMediator.ProvideModule
         /// <returns></returns>
         private static IHEOReflectionProbeComponent GetClosestHEOReflectionProbe(Renderer renderer, ref GameObject exportRootObject, CHEOMaterial[] heoMaterialList)
         {
-            var reflectionProbeDetecTypeComp = renderer.GetComponent(typeof(IHEOReflectionProbeDetectTypeComponent)) as IHEOReflectionProbeDetectTypeComponent;
-            if (reflectionProbeDetecTypeComp != null && reflectionProbeDetecTypeComp.m_ObjectType == EHEOReflectionProbeDetectType.HEO_REFLECTION_PROBE_DETECT_TYPE_NO_REFLECTION)
+            var reflectionProbeDetectTypeComp = renderer.GetComponent(typeof(IHEOReflectionProbeDetectTypeComponent)) as IHEOReflectionProbeDetectTypeComponent;
+            if (reflectionProbeDetectTypeComp != null && reflectionProbeDetectTypeComp.m_ObjectType == EHEOReflectionProbeDetectType.HEO_REFLECTION_PROBE_DETECT_TYPE_NO_REFLECTION)
             {
                 return null; // no reflection
             }
@@ -602,14 +602,14 @@ namespace HELMediator.ProvideModule
                 parameters.Add(SpeedSettings);
             }
             var taskObj    = methodInfo.Invoke(null, parameters.ToArray());
-            var taskType   = (System.Threading.Tasks.Task) taskObj;
-            if (taskType == null)
+            var task       = (Task) taskObj;
+            if (task == null)
             {
                 return null;
             }
-            await taskType;
+            await task;
 
-            var resultProperty = taskType.GetType().GetProperty("Result");
+            var resultProperty = task.GetType().GetProperty("Result");
             if (resultProperty == null)
             {
                 return null;
@@ -621,21 +621,21 @@ namespace HELMediator.ProvideModule
             }
 
             var list = resultObj as System.Collections.IEnumerable;
-            var dracoPrimitivesArray = new List<HELDracoPrimitive>();
-            foreach (var listItesm in list)
+            var dracoPrimitiveList = new List<HELDracoPrimitive>();
+            foreach (var listItem in list)
             {
-                var  dracoPrimitives               = new HELDracoPrimitive();
+                var  dracoPrimitive                = new HELDracoPrimitive();
                 var  encodeResultTypeName          = "Draco.Encode.EncodeResult, Draco.Encode";
-                dracoPrimitives.indexCount         = (uint)GetFieldIfExist(encodeResultTypeName, listItesm, "indexCount");
-                dracoPrimitives.vertexCount        = (uint)GetFieldIfExist(encodeResultTypeName, listItesm, "vertexCount");
+                dracoPrimitive.indexCount          = (uint)GetFieldIfExist(encodeResultTypeName, listItem, "indexCount");
+                dracoPrimitive.vertexCount         = (uint)GetFieldIfExist(encodeResultTypeName, listItem, "vertexCount");
                 
-                dracoPrimitives.data             = ((NativeArray<byte>)GetFieldIfExist(encodeResultTypeName,listItesm, "data")).ToArray();
-                var vertexAttribs                  = (Dictionary<VertexAttribute, (uint attributeId, int componentCount)>)GetFieldIfExist(encodeResultTypeName,listItesm, "vertexAttributes");
-                dracoPrimitives.vertexAttributes   = CreateHELVertexAttributeList(vertexAttribs);
-                dracoPrimitivesArray.Add(dracoPrimitives);
+                dracoPrimitive.data              = ((NativeArray<byte>)GetFieldIfExist(encodeResultTypeName,listItem, "data")).ToArray();
+                var vertexAttribs                  = (Dictionary<VertexAttribute, (uint attributeId, int componentCount)>)GetFieldIfExist(encodeResultTypeName,listItem, "vertexAttributes");
+                dracoPrimitive.vertexAttributes    = CreateHELVertexAttributeList(vertexAttribs);
+                dracoPrimitiveList.Add(dracoPrimitive);
             }           
 
-            return dracoPrimitivesArray;
+            return dracoPrimitiveList;
         }
 
         private static object GetDracoQuantizationSettings(HEODracoSettings settings)
@@ -687,12 +687,12 @@ namespace HELMediator.ProvideModule
         /// <returns></returns>
         private static object GetFieldIfExist(string className, object classObj, string fieldName)
         {
-            System.Type fieldType = System.Type.GetType(className);
-            if (fieldType == null)
+            System.Type classType = System.Type.GetType(className);
+            if (classType == null)
             {
                 return null;
             }
-            var field = fieldType.GetField(fieldName, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
+            var field = classType.GetField(fieldName, System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance);
             if (field == null)
             {
                 return null;
