@@ -332,8 +332,7 @@ namespace HELMediator.AnimationModule
 		    
 		        if ( !ReCalcBindposes( child ) )
 		        {
-		        	return false
-		        ;
+		        	return false;
 		        }
 		    }
 		    

@@ -19,7 +19,7 @@ namespace HELMediator.ProvideModule
             heoAnimator.InternalDataStorage.Add("hemClipList", new List<IHEMClip>());
             heoAnimator.InternalDataStorage.Add("heoBoneList", new Dictionary<HEOHumanBodyBones, CHEOGameObject>());
             heoAnimator.InternalDataStorage.Add("heoNonHumanBoneList", new Dictionary<string, (int, bool, List<int>)>());
-            bool isHuman = ((animator != null) && (animator.avatar != null) && animator.avatar.isHuman == true) ? true : false;
+            bool isHuman = (animator != null) && (animator.avatar != null) && animator.avatar.isHuman;
             heoAnimator.InternalDataStorage.Add("isHuman", isHuman);
             var heoGameObjectList = new List<CHEOGameObject>();
             var gameObjectList = new List<GameObject>();
@@ -33,7 +33,7 @@ namespace HELMediator.ProvideModule
             List<CHEOSpringBone> heoSpringBoneList = GetHEOSpringBoneList(gameObject, ref gameObjectIndexDict);
             heoAnimator.InternalDataStorage.Add("SpringBoneList", heoSpringBoneList);
 
-            if ((animator != null) && (animator.avatar != null) && animator.avatar.isHuman)
+            if (isHuman)
             {
                 for (int i = 0; (int)HumanBodyBones.LastBone > i; ++i)
                 {
